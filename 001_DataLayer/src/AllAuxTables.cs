@@ -1,6 +1,8 @@
 namespace DataLayer
 {
+    using System.Collections.Generic;
     using System.Data;
+    using time.track.logic.Dtos;
 
     /// <summary>
     /// Holds references to the caller's tables without copying; any table may be null, nothing is
@@ -24,5 +26,7 @@ namespace DataLayer
         public DataTable Devices { get; set; }
 
         public DataTable Employees { get; set; }
+
+        public List<HourPackageReasonConfigurationDto> HourPackageReasonConfigurations { get; set; }
     }
 }
