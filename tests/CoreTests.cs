@@ -164,6 +164,17 @@ namespace time.track.logic.tests
             Assert.Equal(10, StoredTotal(locked.Date));
         }
 
+        [Fact]
+        public void MonthlyNegativeCapConfiguredAsAPositiveNumberLimitsTheDayShortfall()
+        {
+            _employeeParameters.HourPackageMaxMonthMinutesNegative = 600;
+            _employeeParameters.HourPackagePermitDiscountEffectiveWorkLessThanExpectedWork = true;
+
+            Resume(Tuesday, AddWorkResume(Tuesday, 0, 700));
+
+            Assert.Equal(-600, StoredTotal(Tuesday));
+        }
+
         [Theory]
         [InlineData(250, 0, 0, 3, 380)]
         [InlineData(0, 200, 0, 3, 230)]

@@ -665,10 +665,10 @@ namespace time.track.logic
                                     valueToUpdate = hourPackageMaxDayMinutesNegative;
                                 }
 
-                                if (valueToUpdate + monthValue < employeeParameters.HourPackageMaxMonthMinutesNegative && employeeParameters.HourPackageMaxMonthMinutesNegative < 0)
+                                if (valueToUpdate + monthValue < hourPackageMaxMonthMinutesNegative && hourPackageMaxMonthMinutesNegative < 0)
                                 {
-                                    Log.Debug((_logic.UseCloud ? _logic.ClientId + " " : "") + "Minutes to discount greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate.ToString() + " + monthValue: " + monthValue.ToString() + "  >  " + employeeParameters.HourPackageMaxMonthMinutesNegative.ToString());
-                                    valueToUpdate = employeeParameters.HourPackageMaxMonthMinutesNegative - monthValue;
+                                    Log.Debug((_logic.UseCloud ? _logic.ClientId + " " : "") + "Minutes to discount greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate.ToString() + " + monthValue: " + monthValue.ToString() + "  >  " + hourPackageMaxMonthMinutesNegative.ToString());
+                                    valueToUpdate = hourPackageMaxMonthMinutesNegative - monthValue;
                                 }
                             }
                             else if (valueToUpdate >= employeeParameters.HourPackageMinDayMinutes)
