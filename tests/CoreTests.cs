@@ -56,16 +56,25 @@ namespace time.track.logic.tests
 
             Assert.Equal(60, StoredTotal(Tuesday));
             Assert.Equal(90, Balance);
+
+            AddRow(Tuesday, 10);
+            Resume(Tuesday, workResume);
+
+            Assert.Equal(60, StoredTotal(Tuesday));
+            Assert.Equal(90, Balance);
         }
 
-        [Fact]
-        public void MonthScheduleStoresTheMonthEffectiveLessExpectedOnItsFirstDay()
+        [Theory]
+        [InlineData(10, true)]
+        [InlineData(7, false)]
+        public void MonthScheduleStoresTheMonthEffectiveLessExpectedOnItsFirstDay(int day, bool employeeHasSchedule)
         {
+            _database.Schedules.Add(new ScheduleDto() { IdEmployee = _employee.IdEmployees, Date = new DateTime(2026, 3, 6), EmployeeHasSchedule = true, MonthIsento = true });
             var workResume = AddWorkResume(new DateTime(2026, 3, 2), 540, 480);
             AddWorkResume(new DateTime(2026, 3, 31), 450, 480);
             AddWorkResume(new DateTime(2026, 4, 1), 600, 480);
 
-            Resume(new DateTime(2026, 3, 10), workResume, new ScheduleDto() { EmployeeHasSchedule = true, MonthIsento = true });
+            Resume(new DateTime(2026, 3, day), workResume, new ScheduleDto() { EmployeeHasSchedule = employeeHasSchedule, MonthIsento = employeeHasSchedule });
 
             Assert.Equal(30, StoredTotal(new DateTime(2026, 3, 1)));
             Assert.Equal(30, Balance);
@@ -164,15 +173,20 @@ namespace time.track.logic.tests
             Assert.Equal(10, StoredTotal(locked.Date));
         }
 
-        [Fact]
-        public void MonthlyNegativeCapConfiguredAsAPositiveNumberLimitsTheDayShortfall()
+        [Theory]
+        [InlineData(0, 600, 0, 0, 700, -600)]
+        [InlineData(0, 600, -700, 450, 480, 0)]
+        [InlineData(660, 0, 700, 570, 480, 0)]
+        public void MonthlyCapsLimitTheDayToWhatTheOtherDaysLeaveWithoutTurningItsSign(int maxMonthMinutes, int maxMonthMinutesNegative, int otherDays, int effectiveMinutes, int expectedMinutes, int expected)
         {
-            _employeeParameters.HourPackageMaxMonthMinutesNegative = 600;
+            _employeeParameters.HourPackageMaxMonthMinutes = maxMonthMinutes;
+            _employeeParameters.HourPackageMaxMonthMinutesNegative = maxMonthMinutesNegative;
             _employeeParameters.HourPackagePermitDiscountEffectiveWorkLessThanExpectedWork = true;
+            AddRow(new DateTime(2026, 3, 2), otherDays);
 
-            Resume(Tuesday, AddWorkResume(Tuesday, 0, 700));
+            Resume(Tuesday, AddWorkResume(Tuesday, effectiveMinutes, expectedMinutes, Math.Max(effectiveMinutes - expectedMinutes, 0)));
 
-            Assert.Equal(-600, StoredTotal(Tuesday));
+            Assert.Equal(expected, _database.HourPackageResumes.Where(x => x.Date == Tuesday).Sum(x => x.Total));
         }
 
         [Theory]

@@ -35,9 +35,9 @@ namespace time.track.logic
                     var packageHoursResumeDay = packageHoursResumeList.Where(x => date <= x.Date && x.Date <= SharedUtils.GetEndDay(date)).ToList();
 
                     // When the store holds more than one summary row for this day, every one of
-                    // them is deleted.
+                    // them but the first is deleted.
                     if (packageHoursResumeDay.Count > 1)
-                        foreach (var row in packageHoursResumeDay)
+                        foreach (var row in packageHoursResumeDay.Skip(1))
                             _logic.Database.DeleteHourPackageResumeDto(row.IdHoursPackageResume);
 
                     // With no stored row for the day, a fresh record flagged IsNew is created in
@@ -92,15 +92,15 @@ namespace time.track.logic
                                 var tempDate = date.DayOfWeek == DayOfWeek.Saturday ? date.AddDays(-1) : date.AddDays(-2);
                                 var schedules = GetSchedulesDictionary(employee.IdEmployees, tempDate.Date, SharedUtils.GetEndDay(tempDate));
 
-                                if (schedules.ContainsKey(date.Date))
+                                if (schedules.ContainsKey(tempDate.Date))
                                 {
-                                    if (schedules[date.Date].EmployeeHasSchedule)
+                                    if (schedules[tempDate.Date].EmployeeHasSchedule)
                                     {
-                                        if (schedules[date.Date].MonthIsento || schedules[date.Date].WeekSchedule)
+                                        if (schedules[tempDate.Date].MonthIsento || schedules[tempDate.Date].WeekSchedule)
                                         {
-                                            if (schedule.MonthIsento)
+                                            if (schedules[tempDate.Date].MonthIsento)
                                                 return ResumePackageHoursMonth(employee, date, schedule, employeeParameters);
-                                            else if (schedule.WeekSchedule)
+                                            else if (schedules[tempDate.Date].WeekSchedule)
                                                 return ResumePackageHoursWeek(employee, date, schedule, employeeParameters);
                                         }
                                     }
@@ -668,7 +668,7 @@ namespace time.track.logic
                                 if (valueToUpdate + monthValue < hourPackageMaxMonthMinutesNegative && hourPackageMaxMonthMinutesNegative < 0)
                                 {
                                     Log.Debug((_logic.UseCloud ? _logic.ClientId + " " : "") + "Minutes to discount greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate.ToString() + " + monthValue: " + monthValue.ToString() + "  >  " + hourPackageMaxMonthMinutesNegative.ToString());
-                                    valueToUpdate = hourPackageMaxMonthMinutesNegative - monthValue;
+                                    valueToUpdate = Math.Min(hourPackageMaxMonthMinutesNegative - monthValue, 0);
                                 }
                             }
                             else if (valueToUpdate >= employeeParameters.HourPackageMinDayMinutes)
@@ -714,7 +714,7 @@ namespace time.track.logic
                                 if (valueToUpdate + monthValue > employeeParameters.HourPackageMaxMonthMinutes && employeeParameters.HourPackageMaxMonthMinutes > 0)
                                 {
                                     Log.Debug((_logic.UseCloud ? _logic.ClientId + " " : "") + "Minutes to add greater than the defined to the max of the month, valueToUpdate: " + valueToUpdate.ToString() + " + monthValue: " + monthValue.ToString() + "  >  " + employeeParameters.HourPackageMaxMonthMinutes.ToString());
-                                    valueToUpdate = employeeParameters.HourPackageMaxMonthMinutes - monthValue;
+                                    valueToUpdate = Math.Max(employeeParameters.HourPackageMaxMonthMinutes - monthValue, 0);
                                 }
                             }
                             else
